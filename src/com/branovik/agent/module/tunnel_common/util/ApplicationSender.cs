@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using log4net;
+using System.Collections;
+
+using com.branovik.agent.module.tunnel_common.interfaces;
+using com.branovik.agent.module.tunnel_common.session;
+
+namespace com.branovik.agent.module.tunnel_common.util
+{
+    public class ApplicationSender :ICommand
+    {
+        private System.Object _lockObject = new System.Object();
+        private Queue bufferQueue;
+        private bool applicationSenderReady;
+
+        private static ILog Logger;
+
+        public ApplicationSender(ILog log)
+        {
+            bufferQueue = new Queue();
+            applicationSenderReady = true;
+            Logger = log;
+        }
+
+        public bool isApplicationSenderReady
+        {
+            get
+            {
+                return applicationSenderReady;
+            }
+        }
+
+        public virtual void addApplicationSendRecord(Stream IN_outputStream, sbyte[] IN_buffer, IImplCommon IN_iClient, Session IN_session) 
+        {
+		    lock (_lockObject)
+            {
+			    ApplicationSendRecord bmi = new ApplicationSendRecord(IN_outputStream, IN_buffer, IN_iClient, IN_session);
+			    bufferQueue.Enqueue(bmi);
+		    }
+	    }
+
+        public virtual void execute()
+        {
+            ApplicationSendRecord bmi = null;
+
+            try
+            {
+                lock (_lockObject)
+                {
+                    bmi = (ApplicationSendRecord)bufferQueue.Dequeue();
+
+                    if (bmi != null) 
+                    {
+                        sbyte[] buffer = bmi.Buffer;
+                        bmi.OutputStream.Write(SupportClass.ToByteArray(buffer), 0, buffer.Length);
+                        bmi.getiClient().checkNextData(bmi.Session);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                if (bmi != null)
+                {
+                    Logger.Error(" *** ERROR: Failed to write data to TCP socket because: Session UUID" +
+                                  bmi.Session.SessionUUID + " Session's socket is:" + bmi.Session.Socket.Connected.ToString());
+                }
+            }
+        }
+
+        public virtual void breakCommand()
+        {
+        }
+    }
+}
