@@ -1,6 +1,6 @@
-namespace net.tunnel.http
+namespace com.branovik.agent.module.tunnel_common.http
 {
-    public class Constants
+    public class TunnelConstants
     {
         public const int SUCCESS = 0;
         public const int FAILED = 1;
@@ -9,6 +9,7 @@ namespace net.tunnel.http
         public const int BACKLOG = 65535;
         public static int HEADER_SIZE = 132;
         public static readonly int BUFSIZE = 1024 - HEADER_SIZE - 16;
+        public static readonly int BUFSIZE_HTTP = 8192;
 
         public const long TEN_SECONDS = 10000;
         public const long FIFTEEN_SECONDS = 15000;

@@ -1,5 +1,6 @@
 using com.branovik.agent.module.tunnel_common.http;
 using com.branovik.agent.module.tunnel_common.interfaces;
+using com.branovik.agent.module.tunnel_common.session;
 using com.branovik.ui.jrcc.tunnel.client.common;
 using System;
 using System.Net;
