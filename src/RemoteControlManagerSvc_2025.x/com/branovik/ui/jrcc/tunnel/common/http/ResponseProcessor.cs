@@ -158,7 +158,7 @@ namespace com.branovik.ui.jrcc.tunnel.common.http
                 while(!stopped)
                 {
                     suspended = (receiverData.Count == 0);
-                    while(suspended)
+                    while(suspended && !stopped)
                     {
                         try
                         {
