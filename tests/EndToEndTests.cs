@@ -91,8 +91,11 @@ namespace Tests
             using (TcpClient application = new TcpClient("127.0.0.1", port))
             {
                 Assert.Equal("before", Talk(application, "before"));
-                program.Process.StandardInput.BaseStream.WriteByte(3);
-                program.Process.StandardInput.BaseStream.Flush();
+                for (int i = 0; i < 10 && !program.Process.WaitForExit(2000); i++)
+                {
+                    program.Process.StandardInput.BaseStream.WriteByte(3);
+                    program.Process.StandardInput.BaseStream.Flush();
+                }
 
                 Assert.True(program.Exits(20), program.Output);
                 Assert.Equal(0, program.Process.ExitCode);

@@ -46,6 +46,13 @@ namespace CPHWindowsRC
                 return 1;
             }
 
+            ManualResetEvent stopRequested = new ManualResetEvent(false);
+            Console.CancelKeyPress += (sender, e) =>
+            {
+                e.Cancel = true;
+                stopRequested.Set();
+            };
+
             TunnelManager.Instance.Register(client);
             Thread tunnelThread = new Thread(client.start);
             tunnelThread.IsBackground = true;
@@ -61,12 +68,6 @@ namespace CPHWindowsRC
             {
                 client.setRegisteredWithServer(true);
                 log.Info("Listening for the application on " + properties.TargetHost + ":" + properties.TargetPort + "; Ctrl+C stops the tunnel.");
-                ManualResetEvent stopRequested = new ManualResetEvent(false);
-                Console.CancelKeyPress += (sender, e) =>
-                {
-                    e.Cancel = true;
-                    stopRequested.Set();
-                };
                 stopRequested.WaitOne();
                 exitCode = 0;
             }
