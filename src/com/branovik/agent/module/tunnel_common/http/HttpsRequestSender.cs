@@ -11,13 +11,12 @@ using com.branovik.agent.module.tunnel_common.util;
 namespace com.branovik.agent.module.tunnel_common.http
 {
     /// <summary>Posts one frame to the server and reads its answer, then notifies its observers.</summary>
-    public class HttpsRequestSender : ICommand, ISubject
+    public class HttpsRequestSender : SubjectImpl, ICommand
     {
         private static ILog logger = CPHWindowsRC.Program.log;
 
         private TunnelData tunnelData;
         private IImplCommon iClient;
-        private ISubject subject = new SubjectImpl();
         private HttpWebRequest request;
         private HttpResponseWrapper httpResponse;
         private volatile int state;
@@ -93,26 +92,6 @@ namespace com.branovik.agent.module.tunnel_common.http
             {
                 current.Abort();
             }
-        }
-
-        public void notify1()
-        {
-            subject.notify1();
-        }
-
-        public void register1(IObserver observer)
-        {
-            subject.register1(observer);
-        }
-
-        public void removeObservers1()
-        {
-            subject.removeObservers1();
-        }
-
-        public void removeObserver1(IObserver observer)
-        {
-            subject.removeObserver1(observer);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace com.branovik.ui.jrcc.tunnel.common.transport
     /// <summary>Listens on the local address for the remote-control application and keeps the
     /// latest connection it accepted. The first connection is the client's own self-check: it moves
     /// the state from READY to OK. Observers are notified at each change and each new connection.</summary>
-    public class MultiAcceptor : ICommand, ISubject
+    public class MultiAcceptor : SubjectImpl, ICommand
     {
         public const int MULTI_ACCEPTOR_STATE_READY = 1;
         public const int MULTI_ACCEPTOR_STATE_OK = 2;
@@ -25,7 +25,6 @@ namespace com.branovik.ui.jrcc.tunnel.common.transport
         private volatile TcpClient socket;
         private volatile int state;
         private volatile bool stopped;
-        private ISubject subject = new SubjectImpl();
 
         public MultiAcceptor(string IN_host, int IN_port)
         {
@@ -98,26 +97,6 @@ namespace com.branovik.ui.jrcc.tunnel.common.transport
             {
                 serverSocket.Stop();
             }
-        }
-
-        public void notify1()
-        {
-            subject.notify1();
-        }
-
-        public void register1(IObserver observer)
-        {
-            subject.register1(observer);
-        }
-
-        public void removeObservers1()
-        {
-            subject.removeObservers1();
-        }
-
-        public void removeObserver1(IObserver observer)
-        {
-            subject.removeObserver1(observer);
         }
     }
 }
