@@ -55,7 +55,7 @@ app.MapPost("/{**path}", async (HttpContext context) =>
     context.Response.ContentType = "application/octet-stream";
     await context.Response.Body.WriteAsync(answer);
 });
-Console.WriteLine($"Stand-in server on https://localhost:{port}/, relaying to {target[0]}:{target[1]}");
+Console.WriteLine($"Stand-in server on https://localhost:{port}/, relaying to {target[0]}:{target[1]}, serving {files}");
 app.Run();
 
 record Frame(int Method, int Sequence, string Uuid, byte[] Data)
