@@ -189,6 +189,11 @@ namespace Tests
                 ProcessStartInfo start = terminal
                     ? new ProcessStartInfo("script", "-qec \"mono '" + exe + "' '" + parameters + "'\" /dev/null")
                     : new ProcessStartInfo("mono", "\"" + exe + "\" \"" + parameters + "\"");
+                if (terminal)
+                {
+                    // Mono catches Ctrl+C only through its terminal driver, which a dumb terminal does without
+                    start.EnvironmentVariables["TERM"] = "xterm";
+                }
                 if (temp != null)
                 {
                     start.EnvironmentVariables["TMPDIR"] = temp;
