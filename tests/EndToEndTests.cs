@@ -177,7 +177,8 @@ namespace Tests
             return folder;
         }
 
-        /// <summary>The program in a process of its own; in a terminal, it takes Ctrl+C from its input.</summary>
+        /// <summary>The program in a process of its own; in a terminal, it takes Ctrl+C from its input,
+        /// and replaces the shell there, which would otherwise die of the Ctrl+C before it.</summary>
         public sealed class Launcher : IDisposable
         {
             public readonly Process Process;
@@ -187,7 +188,7 @@ namespace Tests
             {
                 string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Remote Application Launcher.exe");
                 ProcessStartInfo start = terminal
-                    ? new ProcessStartInfo("script", "-qec \"mono '" + exe + "' '" + parameters + "'\" /dev/null")
+                    ? new ProcessStartInfo("script", "-qec \"exec mono '" + exe + "' '" + parameters + "'\" /dev/null")
                     : new ProcessStartInfo("mono", "\"" + exe + "\" \"" + parameters + "\"");
                 if (terminal)
                 {
