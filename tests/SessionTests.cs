@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -75,13 +76,68 @@ namespace Tests
             SessionManager.Instance.removeSession(session);
         }
 
-        private static TunnelData Frame(int sequence, string text)
+        [Fact]
+        public void AFrameThatFindsNoSessionOrNoApplicationDoesNotHoldUpTheNextOnes()
+        {
+            RecordingHandler handler = new RecordingHandler();
+            Session session = new Session("client:target:order");
+            session.Handler = handler;
+            SessionManager.Instance.putSession(session);
+            ResponseProcessor processor = new ResponseProcessor(SessionManager.Instance, true, LogManager.GetLogger("test"));
+            new Thread(processor.run).Start();
+
+            processor.add(new HttpResponseWrapper(HttpStatusCode.OK, Frame(0, "lost", "client:target:gone").getBytes()
+                .Concat(Frame(1, "", method: TunnelData.CLOSE_SESSION).getBytes()).Concat(Frame(2, "hello").getBytes()).ToArray()));
+
+            Assert.True(handler.Received.Wait(10000));
+            Assert.Equal("hello", handler.Text.ToString());
+            processor.quit();
+            SessionManager.Instance.removeSession(session);
+        }
+
+        [Fact]
+        public void WithoutItsOwnThreadEveryFrameOfAnAnswerIsDeliveredAtOnce()
+        {
+            RecordingHandler handler = new RecordingHandler();
+            Session session = new Session("client:target:order");
+            session.Handler = handler;
+            SessionManager.Instance.putSession(session);
+            ResponseProcessor processor = new ResponseProcessor(SessionManager.Instance, false, LogManager.GetLogger("test"));
+
+            processor.add(new HttpResponseWrapper(HttpStatusCode.OK, Frame(0, "hello ").getBytes().Concat(Frame(1, "world").getBytes()).ToArray()));
+
+            Assert.Equal("hello world", handler.Text.ToString());
+            SessionManager.Instance.removeSession(session);
+        }
+
+        [Fact]
+        public void FramesAddedWhileTheProcessorDeliversAreNeitherLostNorLeftWaiting()
+        {
+            const int count = 9000;
+            RecordingHandler handler = new RecordingHandler(count);
+            Session session = new Session("client:target:order");
+            session.Handler = handler;
+            SessionManager.Instance.putSession(session);
+            ResponseProcessor processor = new ResponseProcessor(SessionManager.Instance, true, LogManager.GetLogger("test"));
+            new Thread(processor.run).Start();
+
+            for (int sequence = 0; sequence < count; sequence++)
+            {
+                processor.add(new HttpResponseWrapper(HttpStatusCode.OK, Frame(sequence, "x").getBytes()));
+            }
+
+            Assert.True(handler.Received.Wait(10000), handler.Text.Length + " of " + count);
+            processor.quit();
+            SessionManager.Instance.removeSession(session);
+        }
+
+        private static TunnelData Frame(int sequence, string text, string uuid = "client:target:order", int method = TunnelData.APPLICATION)
         {
             return new TunnelData
             {
-                Method = TunnelData.APPLICATION,
+                Method = method,
                 Sequence = sequence,
-                CompleteSessionUUID = "client:target:order",
+                CompleteSessionUUID = uuid,
                 Buffer = SupportClass.ToSByteArray(Encoding.ASCII.GetBytes(text)),
             };
         }
@@ -89,13 +145,19 @@ namespace Tests
         private class RecordingHandler : IHandler
         {
             public readonly StringBuilder Text = new StringBuilder();
-            public readonly CountdownEvent Received = new CountdownEvent(2);
+            public readonly CountdownEvent Received;
 
+            public RecordingHandler(int frames = 2)
+            {
+                Received = new CountdownEvent(frames);
+            }
+
+            /// <summary>As the real handler: only APPLICATION data is written to the application.</summary>
             public bool sendToApplication(TunnelData data)
             {
                 Text.Append(Encoding.ASCII.GetString(SupportClass.ToByteArray(data.Buffer)));
                 Received.Signal();
-                return true;
+                return data.Method == TunnelData.APPLICATION;
             }
 
             public void start() { }

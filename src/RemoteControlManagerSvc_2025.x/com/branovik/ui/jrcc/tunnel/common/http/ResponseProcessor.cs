@@ -120,7 +120,10 @@ namespace com.branovik.ui.jrcc.tunnel.common.http
                 }
 
                 respData.Clear();
-                processResponseFromQueue();
+                for(int pending = receiverData.Count; pending > 0; pending--)
+                {
+                    processResponseFromQueue();
+                }
             }
             catch (Exception er)
             {
@@ -157,7 +160,10 @@ namespace com.branovik.ui.jrcc.tunnel.common.http
             {
                 while(!stopped)
                 {
-                    suspended = (receiverData.Count == 0);
+                    lock(ResponseProcessor.messageQLock)
+                    {
+                        suspended = (receiverData.Count == 0);
+                    }
                     while(suspended && !stopped)
                     {
                         try
@@ -169,7 +175,10 @@ namespace com.branovik.ui.jrcc.tunnel.common.http
                             break;
                         }
                     }
-                    processResponseFromQueue();
+                    lock(ResponseProcessor.messageQLock)
+                    {
+                        processResponseFromQueue();
+                    }
                 }
                 logger.Info("responseProcessor Stopped..");
             }
@@ -191,20 +200,18 @@ namespace com.branovik.ui.jrcc.tunnel.common.http
                     logger.Debug("Tunnel data is not found for squence: " + lastSequenceNumber.ToString());
                     return;
                 }
+                // the item has left the queue: the next one is due even if this one finds no session or socket
+                lastSequenceNumber++;
+                if(lastSequenceNumber > 9999)
+                {
+                    lastSequenceNumber = 0;
+                }
                 Session session = null;
                 session = getSession(tunneldata.CompleteSessionUUID , session);
                 if(session != null)
                 {
                     session.putData(tunneldata);
-                    bool sendResult = session.Handler.sendToApplication(tunneldata);
-                    if(sendResult)
-                    {
-                        lastSequenceNumber++;
-                        if(lastSequenceNumber > 9999)
-                        {
-                            lastSequenceNumber = 0;
-                        }
-                    }
+                    session.Handler.sendToApplication(tunneldata);
                 }
                 else
                 {
