@@ -74,10 +74,12 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void Job3_AWebApplicationClosingItsConnectionClosesTheSession()
+        [Theory]
+        [InlineData("Web")]
+        [InlineData("RemoteDesktop")]
+        public void Job3_AnApplicationClosingItsConnectionClosesTheSession(string type)
         {
-            using (Start("Web"))
+            using (Start(type))
             {
                 new TcpClient("127.0.0.1", port).Close();
                 Assert.True(standIn.Received("CLOSE_SESSION", client + ":" + Target + ":"));
@@ -99,6 +101,7 @@ namespace Tests
 
                 Assert.True(program.Exits(20), program.Output);
                 Assert.Equal(0, program.Process.ExitCode);
+                Assert.DoesNotContain("failed to send CLOSE_ALL_SESSIONS", program.Output);
                 Assert.True(standIn.Received("CLOSE_ALL_SESSIONS", client + ":" + Target));
                 Assert.Contains("Last Tunnel Disconnected", program.Output);
                 Assert.Null(new StreamReader(application.GetStream()).ReadLine());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Serialization;
 
@@ -95,6 +96,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AByteReceiverPassesOnNothingForAReadThatTimedOut()
+        {
+            ByteReceiver receiver = new ByteReceiver(new TimingOutStream(new byte[] { 1, 2, 3 }));
+            List<byte> received = new List<byte>();
+            receiver.register1(new Command(() =>
+            {
+                if (receiver.State == 0)
+                {
+                    received.AddRange(SupportClass.ToByteArray(receiver.Buffer).Take(receiver.DataSize));
+                }
+            }));
+
+            receiver.execute();
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, received);
+        }
+
+        [Fact]
         public void TheApplicationSenderWritesARecordThenAsksForTheSessionsNextData()
         {
             MemoryStream application = new MemoryStream();
@@ -155,6 +174,23 @@ namespace Tests
             public void execute() { action(); }
             public void breakCommand() { onBreak?.Invoke(); }
             public void update() { action(); }
+        }
+
+        /// <summary>A socket's stream whose second read times out, as a Windows socket's does (10060).</summary>
+        private class TimingOutStream : MemoryStream
+        {
+            private int reads;
+
+            public TimingOutStream(byte[] data) : base(data) { }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                if (++reads == 2)
+                {
+                    throw new IOException("timed out", new SocketException(10060));
+                }
+                return base.Read(buffer, offset, count);
+            }
         }
 
         private class RecordingClient : IImplCommon

@@ -1,8 +1,13 @@
 using System;
 using System.Reflection;
+using System.Threading.Tasks;
+using System.Web;
 
 using com.branovik.agent.module.tunnel_common;
 using com.branovik.agent.module.tunnel_common.interfaces;
+using com.branovik.ui.jrcc.tunnel.client.https;
+using com.branovik.ui.jrcc.tunnel.common.io;
+using log4net;
 using Xunit;
 
 namespace Tests
@@ -51,6 +56,31 @@ namespace Tests
 
             Assert.Equal(1, manager.NumberOfTunnelsInprogress());
             manager.UnRegister(running);
+        }
+
+        [Fact]
+        public void OnlyAStartedHttpsTunnelOfTheTaskThatIsNotStoppedIsAnActiveAlternative()
+        {
+            FakeTunnel stopped = new FakeTunnel(5) { Stopped = true };
+            manager.Register(stopped);
+            Assert.False(manager.isAlternativeTunnelActive(6));
+            Assert.False(manager.isAlternativeTunnelActive(5));
+
+            FakeTunnel running = new FakeTunnel(6);
+            manager.Register(running);
+            Assert.True(manager.isAlternativeTunnelActive(6));
+            manager.UnRegister(stopped);
+            manager.UnRegister(running);
+        }
+
+        [Fact]
+        public void ATunnelThatNeverRegistersWithTheServerIsNotStartedAfterAWait()
+        {
+            TunnelProperties properties = new TunnelProperties(HttpUtility.ParseQueryString("RemoteControlTaskId=7&RemoteControlType=Web"));
+            ClientHttps client = new ClientHttps(properties, LogManager.GetLogger("test"));
+            Task<bool> started = Task.Run(() => client.isStarted());
+            Assert.True(started.Wait(15000));
+            Assert.False(started.Result);
         }
 
         private class FakeTunnel : ITunnel

@@ -241,9 +241,13 @@ namespace com.branovik.agent.module.tunnel_common
                 {
 				    logger.Info(string.Format("isAlternativeTunnelActive: RCTaskID:{0},isStarted:{1},isStopped:{2}",entry.Key.RemoteControlTaskID,
 							    entry.Value.isStarted(),entry.Value.isStopped()));
+				    if (entry.Value.isStarted() && !entry.Value.isStopped())
+				    {
+					    return true;
+				    }
 			    }
 		    }
-		    return true;
+		    return false;
 	    }
 
         public int NumberOfTunnelsInprogress() 

@@ -105,6 +105,7 @@ namespace com.branovik.agent.module.tunnel_common.util
                         {
 					        throw e;
 				        }
+                        continue;
 			        }
 
 			        queue.Enqueue(tmpChunk);

@@ -59,7 +59,7 @@ namespace com.branovik.ui.jrcc.tunnel.client.https
         {
             lock (this.waitForRegistration)
             {
-                while (!this.registeredWithServer)
+                if (!this.registeredWithServer)
                 {
                     Monitor.Wait(this.waitForRegistration, 6000);
                 }
