@@ -59,10 +59,7 @@ namespace Tests
         public void TheServersFramesReachTheApplicationInSequenceOrderUntilQuit()
         {
             RecordingHandler handler = new RecordingHandler();
-            Session session = new Session("client:target:order");
-            session.Handler = handler;
-            SessionManager.Instance.putSession(session);
-            ResponseProcessor processor = new ResponseProcessor(SessionManager.Instance, true, LogManager.GetLogger("test"));
+            ResponseProcessor processor = Processor(handler, true, out Session session);
             Thread thread = new Thread(processor.run);
             thread.Start();
 
@@ -80,10 +77,7 @@ namespace Tests
         public void AFrameThatFindsNoSessionOrNoApplicationDoesNotHoldUpTheNextOnes()
         {
             RecordingHandler handler = new RecordingHandler();
-            Session session = new Session("client:target:order");
-            session.Handler = handler;
-            SessionManager.Instance.putSession(session);
-            ResponseProcessor processor = new ResponseProcessor(SessionManager.Instance, true, LogManager.GetLogger("test"));
+            ResponseProcessor processor = Processor(handler, true, out Session session);
             new Thread(processor.run).Start();
 
             processor.add(new HttpResponseWrapper(HttpStatusCode.OK, Frame(0, "lost", "client:target:gone").getBytes()
@@ -99,10 +93,7 @@ namespace Tests
         public void WithoutItsOwnThreadEveryFrameOfAnAnswerIsDeliveredAtOnce()
         {
             RecordingHandler handler = new RecordingHandler();
-            Session session = new Session("client:target:order");
-            session.Handler = handler;
-            SessionManager.Instance.putSession(session);
-            ResponseProcessor processor = new ResponseProcessor(SessionManager.Instance, false, LogManager.GetLogger("test"));
+            ResponseProcessor processor = Processor(handler, false, out Session session);
 
             processor.add(new HttpResponseWrapper(HttpStatusCode.OK, Frame(0, "hello ").getBytes().Concat(Frame(1, "world").getBytes()).ToArray()));
 
@@ -115,10 +106,7 @@ namespace Tests
         {
             const int count = 9000;
             RecordingHandler handler = new RecordingHandler(count);
-            Session session = new Session("client:target:order");
-            session.Handler = handler;
-            SessionManager.Instance.putSession(session);
-            ResponseProcessor processor = new ResponseProcessor(SessionManager.Instance, true, LogManager.GetLogger("test"));
+            ResponseProcessor processor = Processor(handler, true, out Session session);
             new Thread(processor.run).Start();
 
             for (int sequence = 0; sequence < count; sequence++)
@@ -129,6 +117,15 @@ namespace Tests
             Assert.True(handler.Received.Wait(10000), handler.Text.Length + " of " + count);
             processor.quit();
             SessionManager.Instance.removeSession(session);
+        }
+
+        /// <summary>A processor for the session client:target:order, whose handler records what reaches the application.</summary>
+        private static ResponseProcessor Processor(RecordingHandler handler, bool useSynchronized, out Session session)
+        {
+            session = new Session("client:target:order");
+            session.Handler = handler;
+            SessionManager.Instance.putSession(session);
+            return new ResponseProcessor(SessionManager.Instance, useSynchronized, LogManager.GetLogger("test"));
         }
 
         private static TunnelData Frame(int sequence, string text, string uuid = "client:target:order", int method = TunnelData.APPLICATION)
