@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Web;
 
 using com.branovik.agent.module.tunnel_common;
@@ -78,9 +78,11 @@ namespace Tests
         {
             TunnelProperties properties = new TunnelProperties(HttpUtility.ParseQueryString("RemoteControlTaskId=7&RemoteControlType=Web"));
             ClientHttps client = new ClientHttps(properties, LogManager.GetLogger("test"));
-            Task<bool> started = Task.Run(() => client.isStarted());
-            Assert.True(started.Wait(15000));
-            Assert.False(started.Result);
+            bool started = true;
+            Thread thread = new Thread(() => started = client.isStarted()) { IsBackground = true };
+            thread.Start();
+            Assert.True(thread.Join(15000));
+            Assert.False(started);
         }
 
         private class FakeTunnel : ITunnel
