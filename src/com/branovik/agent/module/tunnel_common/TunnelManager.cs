@@ -239,9 +239,10 @@ namespace com.branovik.agent.module.tunnel_common
 			    if (entry.Key.RemoteControlTaskID==remoteControltaskID &&
                     entry.Key.TunnelProtocol==TunnelID.TunnelType.HTTPS) 
                 {
+				    bool started = entry.Value.isStarted();
 				    logger.Info(string.Format("isAlternativeTunnelActive: RCTaskID:{0},isStarted:{1},isStopped:{2}",entry.Key.RemoteControlTaskID,
-							    entry.Value.isStarted(),entry.Value.isStopped()));
-				    if (entry.Value.isStarted() && !entry.Value.isStopped())
+							    started,entry.Value.isStopped()));
+				    if (started && !entry.Value.isStopped())
 				    {
 					    return true;
 				    }
