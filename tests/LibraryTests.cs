@@ -64,11 +64,11 @@ namespace Tests
             int updates = 0;
             Command failing = new Command(() => { throw new InvalidOperationException(); });
             Command counting = new Command(() => updates++);
-            subject.register1(failing);
-            subject.register1(counting);
-            subject.notify1();
-            subject.removeObserver1(counting);
-            subject.notify1();
+            subject.register(failing);
+            subject.register(counting);
+            subject.notify();
+            subject.removeObserver(counting);
+            subject.notify();
             Assert.Equal(1, updates);
         }
 
@@ -79,7 +79,7 @@ namespace Tests
             ByteReceiver receiver = new ByteReceiver(new MemoryStream(data));
             List<int> sizes = new List<int>();
             List<byte> received = new List<byte>();
-            receiver.register1(new Command(() =>
+            receiver.register(new Command(() =>
             {
                 if (receiver.State == 0)
                 {
@@ -100,7 +100,7 @@ namespace Tests
         {
             ByteReceiver receiver = new ByteReceiver(new TimingOutStream(new byte[] { 1, 2, 3 }));
             List<byte> received = new List<byte>();
-            receiver.register1(new Command(() =>
+            receiver.register(new Command(() =>
             {
                 if (receiver.State == 0)
                 {

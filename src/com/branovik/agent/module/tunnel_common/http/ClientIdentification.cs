@@ -16,9 +16,9 @@ namespace com.branovik.agent.module.tunnel_common.http
             return clientUUID;
         }
 
-        public void setCLIENT_UUID(string IN_LIENTUUID)
+        public void setCLIENT_UUID(string IN_clientUUID)
         {
-            clientUUID = IN_LIENTUUID;
+            clientUUID = IN_clientUUID;
         }
     }
 }

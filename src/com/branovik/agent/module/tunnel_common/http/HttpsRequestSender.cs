@@ -82,7 +82,7 @@ namespace com.branovik.agent.module.tunnel_common.http
                 logger.Error("HttpsRequestSender failed to send " + tunnelData.GetMethodNameToString() + ": " + e.Message);
                 state = ThreadPoolCommand.STATUS_FAILED;
             }
-            notify1();
+            notify();
         }
 
         public void breakCommand()

@@ -6,6 +6,6 @@ namespace com.branovik.agent.module.tunnel_common.interfaces
 		
 		string getCLIENT_UUID();
 		
-		void  setCLIENT_UUID(string IN_LIENTUUID);
+		void  setCLIENT_UUID(string IN_clientUUID);
 	}
 }

@@ -5,12 +5,12 @@ namespace com.branovik.agent.module.tunnel_common.interfaces
 	public interface ISubject
 	{
 		
-		void  notify1();
+		void  notify();
 		
-		void  register1(IObserver observer);
+		void  register(IObserver observer);
 		
-		void  removeObservers1();
+		void  removeObservers();
 		
-		void  removeObserver1(IObserver observer);
+		void  removeObserver(IObserver observer);
 	}
 }

@@ -35,35 +35,35 @@ namespace com.branovik.agent.module.tunnel_common.util
         {
 		    lock (_lockObject)
             {
-			    ApplicationSendRecord bmi = new ApplicationSendRecord(IN_outputStream, IN_buffer, IN_iClient, IN_session);
-			    bufferQueue.Enqueue(bmi);
+			    ApplicationSendRecord sendRecord = new ApplicationSendRecord(IN_outputStream, IN_buffer, IN_iClient, IN_session);
+			    bufferQueue.Enqueue(sendRecord);
 		    }
 	    }
 
         public virtual void execute()
         {
-            ApplicationSendRecord bmi = null;
+            ApplicationSendRecord sendRecord = null;
 
             try
             {
                 lock (_lockObject)
                 {
-                    bmi = (ApplicationSendRecord)bufferQueue.Dequeue();
+                    sendRecord = (ApplicationSendRecord)bufferQueue.Dequeue();
 
-                    if (bmi != null) 
+                    if (sendRecord != null) 
                     {
-                        sbyte[] buffer = bmi.Buffer;
-                        bmi.OutputStream.Write(SupportClass.ToByteArray(buffer), 0, buffer.Length);
-                        bmi.getiClient().checkNextData(bmi.Session);
+                        sbyte[] buffer = sendRecord.Buffer;
+                        sendRecord.OutputStream.Write(SupportClass.ToByteArray(buffer), 0, buffer.Length);
+                        sendRecord.getiClient().checkNextData(sendRecord.Session);
                     }
                 }
             }
             catch (Exception)
             {
-                if (bmi != null)
+                if (sendRecord != null)
                 {
                     Logger.Error(" *** ERROR: Failed to write data to TCP socket because: Session UUID" +
-                                  bmi.Session.SessionUUID + " Session's socket is:" + bmi.Session.Socket.Connected.ToString());
+                                  sendRecord.Session.SessionUUID + " Session's socket is:" + sendRecord.Session.Socket.Connected.ToString());
                 }
             }
         }

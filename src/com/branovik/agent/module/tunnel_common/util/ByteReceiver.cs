@@ -109,7 +109,7 @@ namespace com.branovik.agent.module.tunnel_common.util
 			        }
 
 			        queue.Enqueue(tmpChunk);
-			        notify1();
+			        notify();
                 }
             }
             catch (Exception e)
@@ -121,7 +121,7 @@ namespace com.branovik.agent.module.tunnel_common.util
             }
 
             state = 1;
-            notify1();
+            notify();
         }
 
         public void breakCommand()
@@ -135,32 +135,32 @@ namespace com.branovik.agent.module.tunnel_common.util
             }
         }
 
-        public void notify1()
+        public void notify()
         {
-            subject.notify1();
+            subject.notify();
         }
 
-        public void register1(IObserver observer)
+        public void register(IObserver observer)
         {
             if (observer == null)
             {
                 throw new System.ArgumentNullException("Argument can not be null observer");
             }
-            subject.register1(observer);
+            subject.register(observer);
         }
 
-        public void removeObservers1()
+        public void removeObservers()
         {
-            subject.removeObservers1();
+            subject.removeObservers();
         }
 
-        public void removeObserver1(IObserver observer) 
+        public void removeObserver(IObserver observer) 
         {
 		    if (observer == null) 
             {
 			    throw new System.ArgumentNullException("Argument can not be null observer");
 		    }
-		    subject.removeObserver1(observer);
+		    subject.removeObserver(observer);
 	    }
     }
 }

@@ -10,12 +10,12 @@ namespace com.branovik.agent.module.tunnel_common.util
 {
     public sealed class StreamUtility
     {
-        public static StreamReader getReader(Stream in_Renamed)
+        public static StreamReader getReader(Stream inputStream)
         {
-            return new StreamReader(new StreamReader(in_Renamed, System.Text.Encoding.GetEncoding(ICharactersEncoding_Fields.CS_ISO_8859_1)).BaseStream, new StreamReader(in_Renamed, System.Text.Encoding.GetEncoding(ICharactersEncoding_Fields.CS_ISO_8859_1)).CurrentEncoding);
+            return new StreamReader(new StreamReader(inputStream, System.Text.Encoding.GetEncoding(ICharactersEncoding_Fields.CS_ISO_8859_1)).BaseStream, new StreamReader(inputStream, System.Text.Encoding.GetEncoding(ICharactersEncoding_Fields.CS_ISO_8859_1)).CurrentEncoding);
         }
 
-        public static int connectStream(Stream in_Renamed, Stream out_Renamed)
+        public static int connectStream(Stream inputStream, Stream outputStream)
         {
             try
             {
@@ -23,17 +23,17 @@ namespace com.branovik.agent.module.tunnel_common.util
                 int i;
                 sbyte[] tmpBuffer = new sbyte[TunnelConstants.HEADER_SIZE + TunnelConstants.BUFSIZE];
                 
-                while ((i = SupportClass.ReadInput(in_Renamed, tmpBuffer, 0, tmpBuffer.Length)) > 0) 
+                while ((i = SupportClass.ReadInput(inputStream, tmpBuffer, 0, tmpBuffer.Length)) > 0) 
                 {
 				    counter += i;
-                    out_Renamed.Write(SupportClass.ToByteArray(tmpBuffer), 0, i);
+                    outputStream.Write(SupportClass.ToByteArray(tmpBuffer), 0, i);
 			    }
                 
                 return counter;
             }
             finally
             {
-                in_Renamed.Close();
+                inputStream.Close();
             }
         }
 
@@ -82,15 +82,15 @@ namespace com.branovik.agent.module.tunnel_common.util
                 SupportClass.WriteStackTrace(e, Console.Error);
             }
         }
-        public static void closeOutputStream(Stream out_Renamed)
+        public static void closeOutputStream(Stream outputStream)
         {
-            if (out_Renamed == null)
+            if (outputStream == null)
             {
                 return ;
             }
             try
             {
-                out_Renamed.Flush();
+                outputStream.Flush();
             }
             catch (System.IO.IOException e)
             {
@@ -98,7 +98,7 @@ namespace com.branovik.agent.module.tunnel_common.util
             }
             try
             {
-                out_Renamed.Close();
+                outputStream.Close();
             }
             catch (System.IO.IOException e)
             {

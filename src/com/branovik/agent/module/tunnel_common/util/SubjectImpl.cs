@@ -25,7 +25,7 @@ namespace com.branovik.agent.module.tunnel_common.util
 
         /// <summary>Use this method to notify all observers. 
         /// One notification sends one update message which causes one update process in all observers.</summary>
-        public virtual void notify1()
+        public virtual void notify()
         {
             lock (observersList.SyncRoot)
             {
@@ -47,7 +47,7 @@ namespace com.branovik.agent.module.tunnel_common.util
 
         /// <summary>Use this method to register an observer.</summary>
         /// <param name="observer">An observer that registers it self to receive update messages sent by this class.</param>
-        public virtual void register1(IObserver observer)
+        public virtual void register(IObserver observer)
         {
             lock (observersList.SyncRoot)
             {
@@ -56,7 +56,7 @@ namespace com.branovik.agent.module.tunnel_common.util
         }
 
         /// <summary>Removes all observers from the internal list of observers.</summary>
-        public virtual void removeObservers1()
+        public virtual void removeObservers()
         {
             lock (observersList.SyncRoot)
             {
@@ -66,7 +66,7 @@ namespace com.branovik.agent.module.tunnel_common.util
 
         /// <summary>Removes an observer from the internal list of observers.</summary>
         /// <param name="observer">An observer to be removed from the list.</param>
-        public virtual void removeObserver1(IObserver observer)
+        public virtual void removeObserver(IObserver observer)
         {
             lock (observersList.SyncRoot)
             {

@@ -292,7 +292,7 @@ namespace com.branovik.agent.module.tunnel_common.util
 			return " [pool run/wait]:" + runningThreadList.Count.ToString() + ":" + waitingThreadList.Count.ToString() + " [command]:" + commandList.Count.ToString() + "";
 		}
 
-        public virtual void update(System.Object object_Renamed)
+        public virtual void update(System.Object argument)
         {
             throw new System.Exception("Currently no operations are being supported for this method in this call: ");
         }

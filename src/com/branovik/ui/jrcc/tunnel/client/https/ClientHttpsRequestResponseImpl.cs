@@ -84,8 +84,8 @@ namespace com.branovik.ui.jrcc.tunnel.client.https
             int localSocketPort = propertiesLoader.LocalPort;
             multiAcceptor = new MultiAcceptor(propertiesLoader.TargetHost, propertiesLoader.TargetPort);
             MultiAcceptorObserver multiAcceptorObserver = new MultiAcceptorObserver(multiAcceptor, this, logger);
-            multiAcceptor.register1(multiAcceptorObserver);
-            multiAcceptor.register1(this);
+            multiAcceptor.register(multiAcceptorObserver);
+            multiAcceptor.register(this);
             this.threadPool.forceCommand(multiAcceptor);
 
 
@@ -152,7 +152,7 @@ namespace com.branovik.ui.jrcc.tunnel.client.https
 
             HttpsRequestSender registrationSender = new HttpsRequestSender(container, this);
             ClientRegistrationObserver registrationObserver = new ClientRegistrationObserver(registrationSender, this);
-            registrationSender.register1(registrationObserver);
+            registrationSender.register(registrationObserver);
             threadPool.addCommand(registrationSender);
             logger.Info("registerClientWithJettyServer end");
         }
@@ -319,7 +319,7 @@ namespace com.branovik.ui.jrcc.tunnel.client.https
             TunnelData requestTunnelData = tunnelDataUtil.createSendTunnelData(buffer, dataSize, session);
             HttpsRequestSender requestSender = new HttpsRequestSender(requestTunnelData, this);
             HttpsRequestSenderObserver requestSenderObserver = new HttpsRequestSenderObserver(requestSender, this);
-            requestSender.register1(requestSenderObserver);
+            requestSender.register(requestSenderObserver);
             threadPool.addCommand(requestSender);
         }
 
@@ -347,7 +347,7 @@ namespace com.branovik.ui.jrcc.tunnel.client.https
             TunnelData sessionCloseRqst = tunnelDataUtil.createCloseTunnelData(session);
             HttpsRequestSender requestSender = new HttpsRequestSender(sessionCloseRqst, this);
             HttpsRequestSenderObserver requestSenderObserver = new HttpsRequestSenderObserver(requestSender, this);
-            requestSender.register1(requestSenderObserver);
+            requestSender.register(requestSenderObserver);
             threadPool.addCommand(requestSender);
         }
 

@@ -65,7 +65,7 @@ namespace com.branovik.ui.jrcc.tunnel.common.transport
                 serverSocket = new TcpListener(address, port);
                 serverSocket.Start();
                 state = MULTI_ACCEPTOR_STATE_READY;
-                notify1();
+                notify();
                 while (!stopped)
                 {
                     TcpClient client = serverSocket.AcceptTcpClient();
@@ -78,7 +78,7 @@ namespace com.branovik.ui.jrcc.tunnel.common.transport
                     {
                         socket = client;
                     }
-                    notify1();
+                    notify();
                 }
             }
             catch (Exception e)
