@@ -8,7 +8,7 @@ namespace com.branovik.agent.module.tunnel_common.http
 
         public const int BACKLOG = 65535;
         public static int HEADER_SIZE = 132;
-        public static readonly int BUFSIZE = 1024 - HEADER_SIZE - 16;
+        public static readonly int BUFSIZE = PACKET_SIZE - HEADER_SIZE - EXTRA_BITS_FOR_ENCRIPTION;
         public static readonly int BUFSIZE_HTTP = 8192;
 
         public const long TEN_SECONDS = 10000;

@@ -97,7 +97,7 @@ namespace com.branovik.agent.module.tunnel_common.util
                      {
                         bool rethrow = true;
                         SocketException se = e.InnerException as SocketException;
-                        if (se != null && se.ErrorCode == 10060)//timeout
+                        if (se != null && se.ErrorCode == (int)SocketError.TimedOut)//timeout
                         {
                             rethrow = false;
                         }
