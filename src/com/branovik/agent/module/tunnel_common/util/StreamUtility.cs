@@ -12,7 +12,7 @@ namespace com.branovik.agent.module.tunnel_common.util
     {
         public static StreamReader getReader(Stream inputStream)
         {
-            return new StreamReader(new StreamReader(inputStream, System.Text.Encoding.GetEncoding(ICharactersEncoding_Fields.CS_ISO_8859_1)).BaseStream, new StreamReader(inputStream, System.Text.Encoding.GetEncoding(ICharactersEncoding_Fields.CS_ISO_8859_1)).CurrentEncoding);
+            return new StreamReader(inputStream, System.Text.Encoding.GetEncoding(ICharactersEncoding_Fields.CS_ISO_8859_1));
         }
 
         public static int connectStream(Stream inputStream, Stream outputStream)

@@ -251,7 +251,7 @@ namespace com.branovik.agent.module.tunnel_common.util
 			lock (_lockObject)
 			{
 				tickCount = 0;
-				for (int i = 0; i < waitingThreadList.Count; i--, i++)
+				for (int i = 0; i < waitingThreadList.Count; )
 				{
 					if (!hasEnoughThreads())
 					{

@@ -81,7 +81,6 @@ namespace com.branovik.ui.jrcc.tunnel.client.https
 
             //step 2.1
             logger.Info("Starting acceptor...");
-            int localSocketPort = propertiesLoader.LocalPort;
             multiAcceptor = new MultiAcceptor(propertiesLoader.TargetHost, propertiesLoader.TargetPort);
             MultiAcceptorObserver multiAcceptorObserver = new MultiAcceptorObserver(multiAcceptor, this, logger);
             multiAcceptor.register(multiAcceptorObserver);

@@ -206,8 +206,7 @@ namespace com.branovik.ui.jrcc.tunnel.common.http
                 {
                     lastSequenceNumber = 0;
                 }
-                Session session = null;
-                session = getSession(tunneldata.CompleteSessionUUID , session);
+                Session session = getSession(tunneldata.CompleteSessionUUID , null);
                 if(session != null)
                 {
                     session.putData(tunneldata);
@@ -215,7 +214,7 @@ namespace com.branovik.ui.jrcc.tunnel.common.http
                 }
                 else
                 {
-                    string mesg = ("Session not found, its details are:\r\n" + "Id: " + tunneldata.CompleteSessionUUID.ToString()) + "\r\nData Size:" + tunneldata.Buffer.Length.ToString() + "\r\nMethod:" + tunneldata.Method.ToString();
+                    string mesg = "Session not found, its details are:\r\n" + "Id: " + tunneldata.CompleteSessionUUID + "\r\nData Size:" + tunneldata.Buffer.Length.ToString() + "\r\nMethod:" + tunneldata.Method.ToString();
                     logger.Info(mesg);
                 }
             }
