@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 1 to 6: the program, run as a user runs it, against the stand-in server on
+    /// <summary>The program, run as a user runs it, against the stand-in server on
     /// https://localhost (port 443), which relays to an echo service in this process.</summary>
     public class EndToEndTests : IClassFixture<EndToEndTests.StandIn>
     {
@@ -26,7 +26,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job1_RegistersThenListensForTheApplication()
+        public void RegistersThenListensForTheApplication()
         {
             using (Launcher program = Start("RemoteDesktop"))
             {
@@ -36,7 +36,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job1_ATaskIdOfZeroIsRefused()
+        public void ATaskIdOfZeroIsRefused()
         {
             using (Launcher program = new Launcher(Parameters("RemoteDesktop").Replace("TaskId=42", "TaskId=0")))
             {
@@ -47,7 +47,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job1_AServerThatAnswersNothingStopsTheTunnel()
+        public void AServerThatAnswersNothingStopsTheTunnel()
         {
             string parameters = Parameters("RemoteDesktop").Replace("https://localhost/", "https://localhost:" + FreePort() + "/");
             using (Launcher program = new Launcher(parameters))
@@ -59,7 +59,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job2And3_TwoConnectionsInTurnAreTunnelledAndEndedByTheServer()
+        public void TwoConnectionsInTurnAreTunnelledAndEndedByTheServer()
         {
             using (Start("RemoteDesktop"))
             {
@@ -77,7 +77,7 @@ namespace Tests
         [Theory]
         [InlineData("Web")]
         [InlineData("RemoteDesktop")]
-        public void Job3_AnApplicationClosingItsConnectionClosesTheSession(string type)
+        public void AnApplicationClosingItsConnectionClosesTheSession(string type)
         {
             using (Start(type))
             {
@@ -87,7 +87,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job4_CtrlCStopsTheTunnelAndItsSessions()
+        public void CtrlCStopsTheTunnelAndItsSessions()
         {
             using (Launcher program = Start("RemoteDesktop", terminal: true))
             using (TcpClient application = new TcpClient("127.0.0.1", port))
@@ -109,7 +109,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job5_AWebSessionOutlivesItsReadTimeouts()
+        public void AWebSessionOutlivesItsReadTimeouts()
         {
             using (Start("Web"))
             using (TcpClient application = new TcpClient("127.0.0.1", port))
@@ -120,7 +120,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job6_ANewerServerVersionDownloadsTheInstallerAndWritesTheScript()
+        public void ANewerServerVersionDownloadsTheInstallerAndWritesTheScript()
         {
             string temp = NewFolder();
             using (Launcher program = Start("RemoteDesktop", "&ServerVersion=99.0", temp))
@@ -132,7 +132,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job6_ARestartedProgramDoesNotUpgradeAgain()
+        public void ARestartedProgramDoesNotUpgradeAgain()
         {
             string temp = NewFolder();
             using (Launcher program = Start("RemoteDesktop", "&ServerVersion=99.0&restarted", temp))
